@@ -11,8 +11,8 @@ namespace UnityEngine
 {
     public enum HideFlags
     {
-        None = 0,
-        HideAndDontSave = 61,
+        None,
+        HideAndDontSave,
     }
 
     public class Object
