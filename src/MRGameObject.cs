@@ -32,10 +32,18 @@ namespace Mivador
                 GameObject.DontDestroyOnLoad(Obj);
             }
 
-            // Scans this library's assembly and the game's default script assembly, so marked
-            // types in either are picked up.
+            // Scans this library's assembly and the game's default script assembly, when the
+            // project has one, so marked types in either are picked up.
             AutoLoadComponentWithMRAttribute(GetType().Assembly);
-            AutoLoadComponentWithMRAttribute(Assembly.Load("Assembly-CSharp"));
+            Assembly gameAssembly = null;
+            try
+            {
+                gameAssembly = Assembly.Load("Assembly-CSharp");
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+            }
+            AutoLoadComponentWithMRAttribute(gameAssembly);
             
             // This relies on CoroutineUtilComponent carrying MRC and so being added by the scans
             // above.

@@ -36,12 +36,17 @@ namespace Mivador
             catch (SystemException error)
             {
                 Logging.LogError("There is a fatal error when creating singleton of {0} : {1}", typeof(T).Name, error.Message);
+                obj = null;
             }
             catch
             {
                 Logging.LogError("There is a fatal error when creating singleton of {0}", typeof(T).Name);
+                obj = null;
             }
-            obj.InitDataAfterApplicationRunning();
+            if (obj != null)
+            {
+                obj.InitDataAfterApplicationRunning();
+            }
             return obj;
         }
 

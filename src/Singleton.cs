@@ -37,14 +37,17 @@ namespace Mivador
                     catch (SystemException error)
                     {
                         Logging.LogError("There is a fatal error when creating singleton of {0} : {1}", typeof(T).Name, error.Message);
+                        _shared = null;
                     }
                     catch
                     {
                         Logging.LogError("There is a fatal error when creating singleton of {0}", typeof(T).Name);
+                        _shared = null;
                     }
                 }
-                // InitDataAfterApplicationRunning runs once, on the first access through shared.
-                if(!_init)
+                // InitDataAfterApplicationRunning runs once, on the first access through shared that
+                // finds an instance.
+                if(!_init && _shared != null)
                 {
                     _init = true;
                     _shared.InitDataAfterApplicationRunning();

@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -32,7 +34,25 @@ namespace Mivador.Tests
         public PublicOnly() { }
     }
 
+    public class Flaky : Singleton<Flaky>
+    {
+        static bool failed;
+        public int afterRunning;
+        private Flaky() { if (!failed) { failed = true; throw new InvalidOperationException(); } }
+        protected override void InitDataAfterApplicationRunning() { afterRunning++; }
+    }
+
     public class Marker : MonoBehaviour { }
+
+    // Loads the library again, in a project that has no game script assembly.
+    class NoGameScripts : AssemblyLoadContext
+    {
+        protected override Assembly Load(AssemblyName name)
+        {
+            if (name.Name == "Assembly-CSharp") throw new FileNotFoundException(null, name.Name);
+            return null;
+        }
+    }
 
     public class Player : CurrentBaseT<Player> { }
 
@@ -108,10 +128,12 @@ namespace Mivador.Tests
         }
 
         [Fact]
-        public void SingletonWithOnlyAPublicConstructorLogsAnError()
+        public void SingletonThatCannotBeBuiltLogsAnErrorAndIsBuiltOnALaterAccess()
         {
-            var log = Capture(() => Record.Exception(() => PublicOnly.shared));
+            var log = Capture(() => Assert.Null(PublicOnly.shared));
             Assert.Contains("PublicOnly has no private construction function", log.Error);
+            Capture(() => Assert.Null(Flaky.shared));
+            Assert.Equal(1, Flaky.shared.afterRunning);
         }
 
         [Fact]
@@ -278,6 +300,10 @@ namespace Mivador.Tests
             Assert.False(marker);
             Assert.NotSame(marker, mr.AddComponent(typeof(Marker)));
             mr.DestroyComponent(typeof(Marker));
+            // Without Assembly-CSharp the library's own components are still attached.
+            Type isolated = new NoGameScripts().LoadFromAssemblyPath(typeof(MRGameObject).Assembly.Location).GetType("Mivador.MRGameObject");
+            object shared = isolated.GetProperty("shared", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null);
+            Assert.NotNull(isolated.GetMethod("StartCoroutine").Invoke(shared, new object[] { new object[0].GetEnumerator() }));
         }
 
         [Fact]
