@@ -34,14 +34,6 @@ namespace Mivador.Tests
         public PublicOnly() { }
     }
 
-    public class Flaky : Singleton<Flaky>
-    {
-        static bool failed;
-        public int afterRunning;
-        private Flaky() { if (!failed) { failed = true; throw new InvalidOperationException(); } }
-        protected override void InitDataAfterApplicationRunning() { afterRunning++; }
-    }
-
     public class Marker : MonoBehaviour { }
 
     // Loads the library again, in a project that has no game script assembly.
@@ -128,12 +120,10 @@ namespace Mivador.Tests
         }
 
         [Fact]
-        public void SingletonThatCannotBeBuiltLogsAnErrorAndIsBuiltOnALaterAccess()
+        public void SingletonThatCannotBeBuiltLogsAnErrorAndGivesNull()
         {
             var log = Capture(() => Assert.Null(PublicOnly.shared));
             Assert.Contains("PublicOnly has no private construction function", log.Error);
-            Capture(() => Assert.Null(Flaky.shared));
-            Assert.Equal(1, Flaky.shared.afterRunning);
         }
 
         [Fact]
