@@ -126,18 +126,18 @@ namespace Mivador
         }
         public virtual void DecreaseReferenceCount(TKey key)
         {
-            InternalClass Ticount = null;
-            _Dict.TryGetValue(key, out Ticount);
-            if (Ticount != null)
+            InternalClass icount = null;
+            _Dict.TryGetValue(key, out icount);
+            if (icount != null)
             {
                 // A single decrease on an entry still at zero already removes it, since the
                 // counter becomes negative.
-                Ticount.Counter.DecreaseCount();
-                if (!Ticount.Counter)
+                icount.Counter.DecreaseCount();
+                if (!icount.Counter)
                 {
                     if (OnRemove != null)
                     {
-                        OnRemove(key, Ticount.value);
+                        OnRemove(key, icount.value);
                     }
                     _Dict.Remove(key);
                 }
