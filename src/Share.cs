@@ -8,7 +8,7 @@ namespace Mivador
     /// Shared instances keyed by name. A null or empty name maps to the default instance, which is
     /// separate from the dictionary.
     /// </summary>
-    public abstract class Share<T> where T : Mivador.Share<T>
+    public abstract class Share<T> where T : Share<T>
     {
         private static Dictionary<string, T> dict = new Dictionary<string, T>();
 
@@ -55,11 +55,11 @@ namespace Mivador
             T result = null;
             if (string.IsNullOrEmpty(name))
             {
-                if (_shared2 == null)
+                if (_shared == null)
                 {
-                    _shared2 = CreateInstance();
+                    _shared = CreateInstance();
                 }
-                result = _shared2;
+                result = _shared;
             }
             else
             {
@@ -75,7 +75,7 @@ namespace Mivador
             return result;
         }
 
-        private static T _shared2 = null;
+        private static T _shared = null;
 
         public static T shared
         {
