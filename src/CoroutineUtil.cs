@@ -38,7 +38,7 @@ namespace Mivador
         }
     }
 
-    #region  class WaitForFrames
+    #region Wait instructions
     /// <summary>
     /// Keeps yielding while the predicate returns true; a null predicate ends at once.
     /// </summary>

@@ -68,7 +68,7 @@ namespace Mivador
         }
         #endregion
 
-        #region Compnent function
+        #region Component function
         public Component AddComponent(System.Type Type)
         {
             return Obj.AddMissingComponent(Type);
